@@ -13,7 +13,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using AffxUtils;
 using Zensaro.AnalysisApplication.ChASAnalysis.Properties;
 using Zensaro.AnalysisApplication.Infrastructure;
@@ -285,7 +285,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 var dataAccess = new DBWorkflowDataAccess();
                 var transmiss = Container.Resolve<IAffxTransmiss>();
                 NameValueCollection criteria = new NameValueCollection();
-                criteria.Add(Resources.DBNVColumnName, DbName);
+                criteria.Add(DBWorkflowResource.DBNVColumnName, DbName);
                 dataAccess.Initialize(criteria);
                 List<JobItem> items;
                 // Gender-check limits are shown only when exactly one pre-workflow job item exists

@@ -19,11 +19,10 @@ using Zensaro.Core.Common;
 using Zensaro.WorkflowFramework;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Utilities;
 using IxmelorUtils;
 using Zensaro.Data.Hdf5;
-using Zensaro.AnalysisApplication.IxmelorAnalysisDialogLib;
 
 namespace Zensaro.AnalysisApplication.ChASAnalysis
 {
@@ -1156,10 +1155,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             var messageBox = Container.Resolve<IMessageBoxService>().New();
             var libDir = Container.Resolve<IIxmelorTransmiss>();
             var openFileDialog = Container.Resolve<IIxmelorAnalysisOpenFileServiceAddSourceDialog>();
-            var dialog = new IxmelorAnalysisDialogLib.SelectGenomeFileDialog();
 
             string filter = "aed,bed";
-            if (!dialog.GetUserFileSelection(filter, ref file, title,
+            if (!GetUserFileSelection(filter, ref file, title,
                                              "C:\\", openFileDialog))
             {
                 return false;

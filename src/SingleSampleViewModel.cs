@@ -19,7 +19,7 @@ using Zensaro.Core.Common;
 using Microsoft.Win32;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Utilities;
 using Zensaro.WorkflowFramework;
 

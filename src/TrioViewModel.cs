@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using System.Collections.Generic;
