@@ -14,6 +14,13 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // Creates the named controls; touching them before this call fails.
             InitializeComponent();
+            ViewBindings.RebindWhenLoaded(this);
+        }
+
+        /// <summary>Runs the view model's RefModelFileSelectionChangedCommand with the chosen item.</summary>
+        private void OnRefModelFileSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SingleSampleDxViewModel)?.RefModelFileSelectionChangedCommand.Execute(comboCalibrationFile.SelectedItem);
         }
     }
 }

@@ -11,6 +11,13 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // Creates the named XAML controls; fields like listCELFiles stay null until this runs.
             InitializeComponent();
+            ViewBindings.RebindWhenLoaded(this);
+        }
+
+        /// <summary>Runs the view model's RefModelFileSelectionChangedCommand with the chosen item.</summary>
+        private void OnRefModelFileSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as SingleSampleViewModel)?.RefModelFileSelectionChangedCommand.Execute(comboCalibrationFile.SelectedItem);
         }
     }
 }

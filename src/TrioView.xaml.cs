@@ -15,6 +15,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             // as textChildFile and btnChildSelect stay null until it returns, so any code using
             // them must run after this call.
             InitializeComponent();
+            ViewBindings.RebindWhenLoaded(this);
         }
     }
 }
