@@ -1,0 +1,1 @@
+Stand-in array file: the screens read only its name.
