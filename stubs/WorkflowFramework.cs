@@ -172,7 +172,7 @@ namespace Zensaro.WorkflowFramework
         /// <summary>Reads the three minimums; false when one is missing or not a whole number.</summary>
         public bool GetWfStepParmeters()
         {
-            return TryGet("min-files", out m_minFiles) & TryGet("min-males", out m_minMales) & TryGet("min-females", out m_minFemales);
+            return TryGet("min-files", out m_minFiles) && TryGet("min-males", out m_minMales) && TryGet("min-females", out m_minFemales);
         }
 
         private bool TryGet(string key, out int value)
