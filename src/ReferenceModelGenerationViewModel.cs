@@ -424,9 +424,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     else if (_refModelFileName.EndsWith(AffxResource.RefModelExt))
                     {
                         // Reached only when the name already ends with the full suffix. The
-                        // extension is removed before the suffix is appended again, so the suffix
-                        // is not doubled.
-                        refModelFullName = string.Format("{0}{1}", _refModelFileName.Replace(AffxResource.RefModelExt, ""), fileSuffix);
+                        // whole suffix is removed before it is appended again, so it is not
+                        // doubled.
+                        refModelFullName = string.Format("{0}{1}", _refModelFileName.Replace(fileSuffix, ""), fileSuffix);
                     }
                     else
                     {
@@ -440,7 +440,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 // Yes.
                 if (File.Exists(Path.Combine(transmiss.LibraryPath, refModelFullName)))
                 {
-                    msgDlg.ShowYesNo(Resources.MessageRefModelFileExist, CustomDialogIcons.Question);
+                    msgDlg.ShowYesNo(string.Format(Resources.MessageRefModelFileExist, refModelFullName), CustomDialogIcons.Question);
                     if (msgDlg.DialogState == DialogState.No)
                     {
                         HasChanged = false;
