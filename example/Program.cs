@@ -1,6 +1,8 @@
 // The host's part, and no more: a Unity container and an event aggregator, the host-side
 // stand-ins of stubs/ registered, the system configuration set, and one window with the module's
-// four screens, each with its analysis type and a Submit button that lists what was queued.
+// four screens, each with its analysis type and a Submit button that lists what was queued. The
+// host's events reach the screens: an output folder button, a watcher on the library's reference
+// models, and the keep pair of the sample list on a tab change.
 // Usage: Example.exe [library folder, default example/library] [output folder, default a temporary one];
 // the sample files are those of the folder "samples" beside the library folder.
 using System;
@@ -64,7 +66,76 @@ namespace Example
             screens.Items.Add(Screen("Single sample", container.Resolve<SingleSampleViewModel>(), Path.Combine(library, "SingleSample.xml"), queue));
             screens.Items.Add(Screen("Single sample Dx", container.Resolve<SingleSampleDxViewModel>(), Path.Combine(library, "SingleSampleDx.xml"), queue));
             screens.Items.Add(Screen("Trio", container.Resolve<TrioViewModel>(), Path.Combine(library, "Trio.xml"), queue));
-            application.Run(new Window { Title = "ChASAnalysis example", Content = screens, Width = 800, Height = 760 });
+            var events = container.Resolve<IEventAggregator>();
+            KeepPairOnTabChange(screens, events);
+
+            // The host's system configuration: a new output folder reaches the screens, which check it.
+            var outputFolder = new Button { Content = "Output folder…", Margin = new Thickness(5), HorizontalAlignment = HorizontalAlignment.Left };
+            outputFolder.Click += (sender, e) =>
+            {
+                var picker = container.Resolve<IIxmelorAnalysisSelectLocationService>().New();
+                picker.InitialDirectory = SystemConfiguration.OutputResultsPath;
+                if (picker.ShowModalDialog(null) == true)
+                {
+                    SystemConfiguration.OutputResultsPath = picker.FileName;
+                    var clear = new TransferEventArgs { SendContent = "Clear" };
+                    events.GetEvent<SystemConfigurationChangeEvent>().Publish(clear);
+                    events.GetEvent<ConfigurationCheckEvent>().Publish(clear);
+                }
+            };
+            var content = new DockPanel();
+            DockPanel.SetDock(outputFolder, Dock.Top);
+            content.Children.Add(outputFolder);
+            content.Children.Add(screens);
+            var window = new Window { Title = "ChASAnalysis example", Content = content, Width = 800, Height = 790 };
+
+            // The host's reference model refresh: a model added to or removed from the library.
+            using (var watcher = new FileSystemWatcher(library, "*.REF_MODEL"))
+            {
+                FileSystemEventHandler refresh = (sender, e) => window.Dispatcher.BeginInvoke(new Action(() => events.GetEvent<RefModelFileRefreshEvent>().Publish(e.FullPath)));
+                watcher.Created += refresh;
+                watcher.Deleted += refresh;
+                watcher.Renamed += (sender, e) => refresh(sender, e);
+                watcher.EnableRaisingEvents = true;
+                application.Run(window);
+            }
+        }
+
+        /// <summary>
+        /// The host's keep pair: on a tab change the screen left is asked for its sample list under
+        /// its request name, and its reply is handed to the screen entered under its restore name.
+        /// </summary>
+        private static void KeepPairOnTabChange(TabControl screens, IEventAggregator events)
+        {
+            // Per tab, in order: the request, reply and restore names that its view model handles.
+            TransferType?[][] names =
+            {
+                new TransferType?[] { TransferType.Select, TransferType.Send, TransferType.Response },
+                new TransferType?[] { TransferType.Trans, TransferType.PairList, TransferType.Entirety },
+                new TransferType?[] { TransferType.Message, TransferType.Response, TransferType.Request },
+                new TransferType?[] { TransferType.AnalysisInfo, TransferType.WorkflowInputParameters, null }
+            };
+            var keepPair = events.GetEvent<KeepPairListEvent>();
+            TransferType? awaited = null;
+            object reply = null;
+            keepPair.Subscribe(e => { if (e.TransType == awaited) reply = e.SendContent; });
+            screens.SelectionChanged += (sender, e) =>
+            {
+                // SelectionChanged also bubbles up from the screens' combo boxes and lists.
+                if (e.OriginalSource != screens || e.RemovedItems.Count == 0)
+                {
+                    return;
+                }
+                TransferType?[] left = names[screens.Items.IndexOf(e.RemovedItems[0])], entered = names[screens.SelectedIndex];
+                awaited = left[1];
+                keepPair.Publish(new TransferEventArgs { TransType = left[0].Value, SendContent = "KeepPair" });
+                awaited = null;
+                // A reply published under the entered screen's restore name has already reached it.
+                if (entered[2] != null && entered[2] != left[1])
+                {
+                    keepPair.Publish(new TransferEventArgs { TransType = entered[2].Value, SendContent = reply });
+                }
+            };
         }
 
         /// <summary>A screen with the analysis type of its workflow file, and the host's Submit button.</summary>
