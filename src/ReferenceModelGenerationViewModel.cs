@@ -288,6 +288,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 criteria.Add(DBWorkflowResource.DBNVColumnName, DbName);
                 dataAccess.Initialize(criteria);
                 List<JobItem> items;
+                SelectorLabelContent = string.Empty;
                 // Gender-check limits are shown only when exactly one pre-workflow job item exists
                 // and its parameter file reads successfully. In every other case the label falls
                 // back to the generic text.
@@ -303,8 +304,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         }
                     }
                 }
-                // The label keeps its previous value across analysis types. The fallback applies
-                // only while the label is still empty.
+                // The label was emptied above, so limits of an earlier analysis type are not kept.
                 if (string.IsNullOrEmpty(SelectorLabelContent))
                 {
                     SelectorLabelContent = Resources.SelectorLabelNoRecommended;
@@ -409,11 +409,10 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     if (_refModelFileName.ToLower().EndsWith(CurrentAnalysisType.ArrayType.ToLower()))
                     {
                         // The typed name already ends with the array type (case-insensitive), so
-                        // that text is removed before the suffix is added. Replace is
-                        // case-sensitive and removes every occurrence, not just the ending. For
-                        // example, with array type "T" and extension ".ref", "runT" becomes "run"
-                        // + "T.ref" = "runT.ref".
-                        refModelFullName = string.Format("{0}{1}", _refModelFileName.Replace(CurrentAnalysisType.ArrayType, ""), fileSuffix);
+                        // that ending and a dot before it are removed before a dot and the suffix
+                        // are added. For example, with array type "T" and extension ".ref",
+                        // "runT", "run.T" and "run.t" all become "run.T.ref".
+                        refModelFullName = string.Format("{0}.{1}", _refModelFileName.Substring(0, _refModelFileName.Length - CurrentAnalysisType.ArrayType.Length).TrimEnd('.'), fileSuffix);
                     }
                     else if (!_refModelFileName.EndsWith(fileSuffix))
                     {
@@ -781,6 +780,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             // The selection is copied first, because removing items from the bound collection
             // changes SelectedItems while it is being iterated.
             IList<CelEntity> selectItems = _view.listCELFiles.SelectedItems.Cast<CelEntity>().ToList();
+            int countBefore = CelCount;
             if (selectItems.Count > 0)
             {
                 foreach (CelEntity item in selectItems)
@@ -808,7 +808,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
             if (CelFileCollectionRef != null)
             {
-                if (CelCount == CelFileCollectionRef.Count)
+                if (countBefore == CelFileCollectionRef.Count)
                 {
                     IsDirty = false;
                 }
@@ -910,13 +910,15 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         var results = data.Table as List<CelEntity>;
                         if (data.ArrayType.Equals(CurrentAnalysisType.ArrayType))
                         {
-                            // The returned entries are appended as given, with no duplicate check.
-                            // The collection change updates the record text, but CelCount,
-                            // RemoveEnable and the submit state are not recomputed here.
+                            // The returned entries are appended as given, with no duplicate check,
+                            // then the count, RemoveEnable and the submit state are recomputed.
                             foreach (var item in results)
                             {
                                 CelFileCollectionRef.Add(item);
                             }
+                            CelCount = CelFileCollectionRef.Count;
+                            RemoveEnable = CelCount > 0;
+                            CanEnableSubmit();
                             EventAggregator.GetEvent<KeepPairListEvent>().Publish
                                   (new TransferEventArgs { TransType = TransferType.Keep });//Send keep pair list event
                         }

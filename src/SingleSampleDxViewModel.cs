@@ -350,7 +350,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 else
                 {
                     ArrayTypeFilter = string.Empty;
-                    availableObservableRefModelView.MoveCurrentTo(null);
+                    if (availableObservableRefModelView != null)
+                        availableObservableRefModelView.MoveCurrentTo(null);
                     RefModelEnabled = false;
                     AddEnabled = false;
                     _celFileCollectionSingle.Clear();
@@ -1391,6 +1392,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // remove a cel file
             IList<CelEntity> selectedCelFiles = _view.listCELFiles.SelectedItems.Cast<CelEntity>().ToList();
+            int countBefore = CelCount;
             if (selectedCelFiles.Count > 0)
             {
                 foreach (CelEntity ent in selectedCelFiles)
@@ -1417,7 +1419,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             {
                 // If the count did not change nothing was actually removed, so the screen is not
                 // marked as edited.
-                if (CelCount == CelFileCollectionSingle.Count)
+                if (countBefore == CelFileCollectionSingle.Count)
                 {
                     IsDirty = false;
                 }
@@ -1458,6 +1460,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     _currentAnnotationDatabase = null;
                     _annotationFileList.Clear();
                     OnPropertyChanged("AnnotationFile");
+                    CanEnableSubmit();
                 }
                 _currentRefModelFile = sender as RefModelFile;
                 if (_currentRefModelFile != null)
@@ -1514,6 +1517,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 string formatter = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name,
                                                  e.Message, e.Source, e.StackTrace);
                 Logger.Write(formatter, Category.Exception, Severity.Error);
+                var messageBox = Container.Resolve<IMessageBoxService>().New();
+                messageBox.ShowError(e.Message);
             }
         }
 
@@ -1571,6 +1576,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     {
                         CelFileCollectionSingle.Add(celEntity);
                     }
+                    CelCount = CelFileCollectionSingle.Count;
+                    RemoveEnable = CelCount > 0;
+                    CanEnableSubmit();
                     EventAggregator.GetEvent<KeepPairListEvent>().Publish(new TransferEventArgs
                     { TransType = TransferType.Clear });
                 }

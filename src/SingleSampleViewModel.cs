@@ -455,7 +455,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                     // With no analysis type, the selection, sample list and controls are reset so
                     // nothing from the previous type can be submitted.
-                    availableObservableRefModelView.MoveCurrentTo(null);
+                    if (availableObservableRefModelView != null)
+                        availableObservableRefModelView.MoveCurrentTo(null);
                     RefModelEnabled = false;
                     AddEnabled = false;
                     _celFileCollectionSingle.Clear();
@@ -1187,6 +1188,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     _currentAnnotationDatabase = null;
                     _annotationFileList.Clear();
                     OnPropertyChanged("AnnotationFile");
+                    CanEnableSubmit();
                 }
 
                 _currentRefModelFile = sender as RefModelFile;
@@ -1210,7 +1212,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                                             a.NAVersion == _currentRefModelFile.NAVersion).ToArray();
                             // The database must match by name, array type and NA version with
                             // exactly one result; none or several throws, and the error is logged
-                            // without a selection.
+                            // and shown without a selection.
                             if (acoll.Count() != 1)
                             {
                                 throw new Exception(Properties.Resources.MessageGetAnnotation);
@@ -1244,9 +1246,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
             catch (Exception ex)
             {
-                // Errors are logged only; the user sees the annotation field left empty.
+                // Errors are logged and shown; the annotation field is left empty.
                 var message = string.Format(IxmelorResource.LogFormat, MethodBase.GetCurrentMethod().Name, ex.Message, ex.Source, ex.StackTrace);
                 Logger.Write(message, Category.Exception, Severity.Error);
+                var messenger = Container.Resolve<IMessageBoxService>().New();
+                messenger.ShowError(ex.Message);
             }
         }
 
@@ -1317,6 +1321,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                             // duplicate check.
                             CelFileCollectionSingle.Add(cell);
                         }
+                        CelCount = CelFileCollectionSingle.Count;
+                        RemoveEnable = CelCount > 0;
+                        CanEnableSubmit();
                         EventAggregator.GetEvent<KeepPairListEvent>().Publish(new TransferEventArgs
                         {
                             TransType = TransferType.PairAltereds
@@ -1399,6 +1406,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             // Selection is taken from the view's list and copied first, because removing items
             // while enumerating SelectedItems would change it.
             IList<CelEntity> temp = _view.listCELFiles.SelectedItems.Cast<CelEntity>().ToList();
+            int countBefore = CelCount;
             if (temp.Count > 0)
             {
                 foreach (CelEntity file in temp)
@@ -1425,9 +1433,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
             if (CelFileCollectionSingle != null)
             {
-                // CelCount still reflects the collection here, so this comparison matches and the
-                // dirty bit set above is cleared.
-                if (CelCount == CelFileCollectionSingle.Count)
+                // If the count did not change nothing was actually removed, so the dirty bit set
+                // above is cleared.
+                if (countBefore == CelFileCollectionSingle.Count)
                 {
                     IsDirty = false;
                 }

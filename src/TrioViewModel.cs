@@ -913,7 +913,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             var outputFolderList = new List<string>();
             if (!string.IsNullOrEmpty(SystemConfiguration.OutputResultsPath))
             {
-                outputFolderList.Add(Path.GetDirectoryName(SystemConfiguration.OutputResultsPath));
+                outputFolderList.Add(SystemConfiguration.OutputResultsPath);
             }
             saveFileDialog.SpecialFolders = outputFolderList;
 
