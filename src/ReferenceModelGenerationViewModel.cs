@@ -495,7 +495,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     inputCelTable,
                     transmiss.LibraryPath,
                     "",
-                    (Dictionary<string, string>)null)
+                    null)
                 {
                     AssayType = _currentAssayType.Value,
                     RefModelFile = refModelFullName,

@@ -1284,7 +1284,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // A "KeepPair" request sends out a snapshot of the current folder, array type, suffix
             // and sample list.
-            if (((TransferType)transArgs.TransType).Equals(TransferType.Trans) && transArgs.SendContent.ToString().Equals("KeepPair"))
+            if (transArgs.TransType.Equals(TransferType.Trans) && transArgs.SendContent.ToString().Equals("KeepPair"))
             {
                 PairParameter backup = new PairParameter();
                 backup.OutputFolder = OutputFolder;
@@ -1298,7 +1298,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     SendContent = backup
                 });
             }
-            else if (((TransferType)transArgs.TransType).Equals(TransferType.Entirety))
+            else if (transArgs.TransType.Equals(TransferType.Entirety))
             {
                 PairParameter backup = transArgs.SendContent as PairParameter;
                 if ((backup != null) && (backup.Table is List<CelEntity>))

@@ -388,22 +388,22 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
             // This method runs on a worker thread started by OnConfigurationCheck, so cursor
             // changes go through the UI dispatcher.
-            Application.Current.Dispatcher.Invoke((Action)(() => _view.Cursor = Cursors.Wait));
+            Application.Current.Dispatcher.Invoke(() => _view.Cursor = Cursors.Wait);
 
             if (!Directory.Exists(OutputFolder))
             {
                 // Only the local copy is cleared; the configured output path itself is not
                 // changed.
-                Application.Current.Dispatcher.Invoke((Action)(() => OutputFolder = string.Empty));
+                Application.Current.Dispatcher.Invoke(() => OutputFolder = string.Empty);
             }
             else
             {
                 if (!UtilitiesHelper.AddUserDirectoryReadWriteOnlyAccess(OutputFolder))
                 {
-                    Application.Current.Dispatcher.Invoke((Action)(() => OutputFolder = string.Empty));
+                    Application.Current.Dispatcher.Invoke(() => OutputFolder = string.Empty);
                 }
             }
-            Application.Current.Dispatcher.Invoke((Action)(() => _view.Cursor = Cursors.Arrow));
+            Application.Current.Dispatcher.Invoke(() => _view.Cursor = Cursors.Arrow);
         }
 
         /// <summary>
