@@ -481,12 +481,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 
                 inputCelTable.Rows = dataRows.ToArray();
 
-                string libPath = transmiss.LibraryPath;
                 CytoInputParameters workflowInputParameters = new CytoInputParameters(
                     this.CurrentAnalysisType.ArrayType,
                     this.CurrentAnalysisType.Value,
                     workflowName,
-                    libPath,
+                    transmiss.LibraryPath,
                     this.CurrentAnalysisType.DbName,
                     transmiss.AWConfigurationFullName,
                     transmiss.SystemConfigurationFullName,

@@ -1154,7 +1154,6 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             GenomeFileUtilities genomeFileUtil = new GenomeFileUtilities();
             var messageBox = Container.Resolve<IMessageBoxService>().New();
-            var libDir = Container.Resolve<IIxmelorTransmiss>();
             var openFileDialog = Container.Resolve<IIxmelorAnalysisOpenFileServiceAddSourceDialog>();
 
             string filter = "aed,bed";
@@ -1474,7 +1473,6 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         string database = Path.GetFileName(state_annotation_file_value);
                         if (!string.IsNullOrEmpty(database))
                         {
-                            var annotationDatabaseCollection = _analysisData.AnnotationDatabaseCollection().ToArray();
                             var annotationDatabases =
                                 _analysisData.AnnotationDatabaseCollection().Where(
                                     a => a.Name == database && a.Category == _currentRefModelFile.ArrayType && a.NAVersion == _currentRefModelFile.NAVersion).ToArray();

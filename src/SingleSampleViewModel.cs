@@ -1203,7 +1203,6 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         var database = Path.GetFileName(annotationFile);
                         if (!string.IsNullOrEmpty(database))
                         {
-                            AnnotationDatabase[] annotations = _analysisData.AnnotationDatabaseCollection().ToArray();
                             var acoll =
                                 _analysisData.AnnotationDatabaseCollection()
                                     .Where(
@@ -1227,7 +1226,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                                 _currentAnnotationDatabase = annotation;
 
                                 OnPropertyChanged("AnnotationFile");
-                                AddEnabled = _currentAnnotationDatabase != null; ;
+                                AddEnabled = _currentAnnotationDatabase != null;
                                 if (CelFileCollectionSingle.Count > 0)
                                 {
                                     RemoveEnable = true;

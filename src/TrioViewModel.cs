@@ -839,8 +839,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         /// </summary>
         private bool GetResultsFileExtension()
         {
-            DBWorkflowDataAccess data = null;
-           data = new DBWorkflowDataAccess();
+            DBWorkflowDataAccess data = new DBWorkflowDataAccess();
            NameValueCollection nameValueCollection = new NameValueCollection();
             nameValueCollection.Add(DBWorkflowResource.DBNVColumnName, CurrentAnalysisType.DbName);
             data.Initialize(nameValueCollection);
