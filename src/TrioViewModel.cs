@@ -384,23 +384,23 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
         private void VerifyNewOutputFolder()
         {
-            string OutputFolder = SystemConfiguration.OutputResultsPath;
+            string outputFolder = SystemConfiguration.OutputResultsPath;
 
             // This method runs on a worker thread started by OnConfigurationCheck, so cursor
             // changes go through the UI dispatcher.
             Application.Current.Dispatcher.Invoke(() => _view.Cursor = Cursors.Wait);
 
-            if (!Directory.Exists(OutputFolder))
+            if (!Directory.Exists(outputFolder))
             {
                 // Only the local copy is cleared; the configured output path itself is not
                 // changed.
-                Application.Current.Dispatcher.Invoke(() => OutputFolder = string.Empty);
+                Application.Current.Dispatcher.Invoke(() => outputFolder = string.Empty);
             }
             else
             {
-                if (!UtilitiesHelper.AddUserDirectoryReadWriteOnlyAccess(OutputFolder))
+                if (!UtilitiesHelper.AddUserDirectoryReadWriteOnlyAccess(outputFolder))
                 {
-                    Application.Current.Dispatcher.Invoke(() => OutputFolder = string.Empty);
+                    Application.Current.Dispatcher.Invoke(() => outputFolder = string.Empty);
                 }
             }
             Application.Current.Dispatcher.Invoke(() => _view.Cursor = Cursors.Arrow);
@@ -524,7 +524,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     return false;
                 }
                 //Check allele frequency file
-                if (!AllelFreqFileIsValid(_alleleFreqFile, out message))
+                if (!AlleleFreqFileIsValid(_alleleFreqFile, out message))
                 {
                     _messageBox.ShowError(message);
                     message = string.Empty;
@@ -570,11 +570,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
 
                 IAffxTransmiss affxTransmiss = Container.Resolve<IAffxTransmiss>();
-                Dictionary<string, string> dictionAry = new Dictionary<string, string>();
-                dictionAry.Add(AffxResource.UserSettingsAlleleFreqFileKey, AlleleFreqFile);
+                Dictionary<string, string> settings = new Dictionary<string, string>();
+                settings.Add(AffxResource.UserSettingsAlleleFreqFileKey, AlleleFreqFile);
 
                 // Create template workflow parameters.
-                CytoInputParameters inputParmeters = new CytoInputParameters(
+                CytoInputParameters inputParameters = new CytoInputParameters(
                     CurrentAnalysisType.ArrayType, CurrentAnalysisType.Value, workflowName,
                     affxTransmiss.LibraryPath,
                     CurrentAnalysisType.DbName,
@@ -585,14 +585,14 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     table,
                     Path.GetDirectoryName(OutputFile),
                     string.Empty,
-                    dictionAry);
+                    settings);
 
                 //set the user setting
-                inputParmeters.UserSettingsFile = affxTransmiss.UserSettingsFilePath;
+                inputParameters.UserSettingsFile = affxTransmiss.UserSettingsFilePath;
 
 
                 // setup analysis info and save to analysis info collection
-                analysisInfo.ModuleInfo.WorkflowInputParameters = inputParmeters;
+                analysisInfo.ModuleInfo.WorkflowInputParameters = inputParameters;
 
                 // The timestamp with milliseconds keeps the display names of quickly repeated
                 // submissions distinct.
@@ -600,35 +600,35 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                 //create the analysis info display info... SAMPLE(1)
                 int numFiles = 1;
-                string fileName = string.Empty;
-                fileName += _childFile + "\r\n";
+                string fileNames = string.Empty;
+                fileNames += _childFile + "\r\n";
 
                 if (!string.IsNullOrEmpty(_motherFile))
                 {
                     numFiles++;
-                    fileName += _motherFile + "\r\n";
+                    fileNames += _motherFile + "\r\n";
                 }
 
                 if (!string.IsNullOrEmpty(_fatherFile))
                 {
                     numFiles++;
-                    fileName += _fatherFile + "\r\n";
+                    fileNames += _fatherFile + "\r\n";
                 }
                 // Drops the last "\r\n" so the tooltip has no blank trailing line; the newline is
                 // trimmed before the carriage return because of that order.
-                fileName = fileName.TrimEnd('\n').TrimEnd('\r');
+                fileNames = fileNames.TrimEnd('\n').TrimEnd('\r');
 
                 analysisInfo.ModuleInfo.CelFileCount = string.Format(AppResources.UISampleInfo, numFiles);
-                analysisInfo.ModuleInfo.WorkflowToolTip = fileName;
+                analysisInfo.ModuleInfo.WorkflowToolTip = fileNames;
 
                 // One "false;" entry per input file, e.g. child plus both parents gives three
                 // entries.
-                var ary = new List<string>(numFiles);
+                var checkCellWithArr = new List<string>(numFiles);
                 for (int i = 0; i < numFiles; i++)
                 {
-                    ary.Add("false;");
+                    checkCellWithArr.Add("false;");
                 }
-                analysisInfo.ModuleInfo.CheckCellWithArr = ary;
+                analysisInfo.ModuleInfo.CheckCellWithArr = checkCellWithArr;
 
 
                 var analysisCollection = Container.Resolve<IAnalysisInfoCollections>();
@@ -673,8 +673,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         /// </summary>
         private InputTable AddSelectionsToTable()
         {
-            DBWorkflowDataAccess dataCcess = new DBWorkflowDataAccess();
-            var columns = dataCcess.GetDataSourceColumns(CurrentAnalysisType.DbName);
+            DBWorkflowDataAccess dataAccess = new DBWorkflowDataAccess();
+            var columns = dataAccess.GetDataSourceColumns(CurrentAnalysisType.DbName);
             InputTable table = new InputTable(columns);
 
             List<InputRow> rows = new List<InputRow>(1);
@@ -1259,7 +1259,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
             if (result == true && openFileService.FileNames != null && openFileService.FileNames.Length > 0 && openFileService.FileName != null)
             {
-                if (AllelFreqFileIsValid(openFileService.FileName, out error))
+                if (AlleleFreqFileIsValid(openFileService.FileName, out error))
                 {
                     AlleleFreqFile = openFileService.FileName;
                 }
@@ -1274,7 +1274,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         /// The file is accepted only if its leading lines are all "#" header lines and one of them
         /// is "#...array_name=X" with X equal to the current array type, e.g. "#%array_name=ABC".
         /// </summary>
-        private bool AllelFreqFileIsValid(string fileName, out string errorMessage)
+        private bool AlleleFreqFileIsValid(string fileName, out string errorMessage)
         {
             if (!File.Exists(fileName))
             {
