@@ -374,10 +374,10 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // A short pause before the settings file is read.
             UtilityHelper.Sleep(50);
-            IIxmelorTransmiss backupIxmelorTransmiss = Container.Resolve<IIxmelorTransmiss>();
+            IIxmelorTransmiss transmiss = Container.Resolve<IIxmelorTransmiss>();
             using (IUserSettingIO io = new UserSettingSupportXML())
             {
-                io.ConfigurationFile = backupIxmelorTransmiss.UserSettingsFilePath;
+                io.ConfigurationFile = transmiss.UserSettingsFilePath;
                 List<UserSetting> userSettings = io.GetUserSettingData();
                 if (userSettings != null)
                 {
@@ -845,11 +845,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 settings.Add(IxmelorResource.UserSettingCytoRegionsFileKey, _cytoRegionsFile);
                 settings.Add(IxmelorResource.UserSettingOverlapMapFileKey, _overlapMapFile);
 
-                var backupIxmelorTransmiss = Container.Resolve<IIxmelorTransmiss>();
-                CytoInputParameters inputParams = new CytoInputParameters(CurrentAnalysisType.ArrayType, CurrentAnalysisType.Value, workflowName, backupIxmelorTransmiss.LibraryPath, CurrentAnalysisType.DbName,
-                    backupIxmelorTransmiss.AWConfigurationFullName, backupIxmelorTransmiss.SystemConfigurationFullName, backupIxmelorTransmiss.AWUserSettingFullName, _currentAnnotationDatabase.Value, table, _outputFolder, _analysisSuffix,
+                var transmiss = Container.Resolve<IIxmelorTransmiss>();
+                CytoInputParameters inputParams = new CytoInputParameters(CurrentAnalysisType.ArrayType, CurrentAnalysisType.Value, workflowName, transmiss.LibraryPath, CurrentAnalysisType.DbName,
+                    transmiss.AWConfigurationFullName, transmiss.SystemConfigurationFullName, transmiss.AWUserSettingFullName, _currentAnnotationDatabase.Value, table, _outputFolder, _analysisSuffix,
                     settings);
-                inputParams.UserSettingsFile = backupIxmelorTransmiss.UserSettingsFilePath;
+                inputParams.UserSettingsFile = transmiss.UserSettingsFilePath;
 
                 if (_currentRefModelFile != null)
                     inputParams.RefModelFile = _currentRefModelFile.Value;
@@ -880,15 +880,15 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 
                 analysisInfo.ModuleInfo.CheckCellWithArr = _checkCellWithArr;
 
-                var container = Container.Resolve<IAnalysisInfoCollections>();
-                var success = container.AppendAnalysisInfo(analysisInfo);
+                var analysisCollection = Container.Resolve<IAnalysisInfoCollections>();
+                var success = analysisCollection.AppendAnalysisInfo(analysisInfo);
 
                 // The form is reset and the default settings refreshed only when the analysis was
                 // queued; the method returns true either way.
                 if (success)
                 {
                     ResetAnalysisContent();
-                    GettingLatestUserSetting(backupIxmelorTransmiss.UserSettingsFilePath);
+                    GettingLatestUserSetting(transmiss.UserSettingsFilePath);
 
                     EventAggregator.GetEvent<ResponseEvent>()
                         .Publish(new TransferEventArgs
@@ -1202,15 +1202,15 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
         private void OutputFolderCommandFunction(object sender)
         {
-            var owfile = Container.Resolve<IIxmelorAnalysisSelectLocationService>().New();
-            owfile.ShowEnableOtherLocations = false;
-            owfile.EnableInputBox = false;
-            owfile.InitialDirectory = _outputFolder;
+            var selectLocationService = Container.Resolve<IIxmelorAnalysisSelectLocationService>().New();
+            selectLocationService.ShowEnableOtherLocations = false;
+            selectLocationService.EnableInputBox = false;
+            selectLocationService.InitialDirectory = _outputFolder;
             List<string> specialFolders = new List<string>();
             specialFolders.Add(_outputFolder);
-            owfile.SpecialFolders = specialFolders;
-            owfile.ShowModalDialog(null);
-            string folderName = owfile.FileName;
+            selectLocationService.SpecialFolders = specialFolders;
+            selectLocationService.ShowModalDialog(null);
+            string folderName = selectLocationService.FileName;
             if (string.IsNullOrEmpty(folderName))
             {
                 return;
@@ -1438,9 +1438,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
         private string GetParameterValue(string file, String key)
         {
-            using (Hdf5RefModelReader pf = new Hdf5RefModelReader())
-                if (pf.Open(file))
-                    return pf.GetParameterValue(key, "");
+            using (Hdf5RefModelReader reader = new Hdf5RefModelReader())
+                if (reader.Open(file))
+                    return reader.GetParameterValue(key, "");
             return null;
         }
 
