@@ -427,12 +427,12 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     // Only models matching both the array type and the NA version of the chosen
                     // analysis type are listed; the list is cleared first so models from an
                     // earlier type do not remain.
-                    foreach (var ref1 in _analysisData.RefModelFileCollection())
+                    foreach (var refModel in _analysisData.RefModelFileCollection())
                     {
-                        if (ref1.ArrayType == CurrentAnalysisType.ArrayType &&
-                            ref1.NAVersion == CurrentAnalysisType.NAVersion)
+                        if (refModel.ArrayType == CurrentAnalysisType.ArrayType &&
+                            refModel.NAVersion == CurrentAnalysisType.NAVersion)
                         {
-                            _refModelFileList.Add(ref1);
+                            _refModelFileList.Add(refModel);
                         }
                     }
 
@@ -502,13 +502,13 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                     var refModelFile = string.Empty;
                     foreach (
-                        var setting1 in
+                        var entry in
                             setting.Settings.Where(
-                                setting1 => setting1.Key == IxmelorResource.UserSettingReferenceModelFileKey))
+                                entry => entry.Key == IxmelorResource.UserSettingReferenceModelFileKey))
                     {
                         // Only the first reference model entry in the saved settings is used; its
                         // stored value is a name relative to the library path.
-                        refModelFile = Path.Combine(_transmiss.LibraryPath, setting1.Value);
+                        refModelFile = Path.Combine(_transmiss.LibraryPath, entry.Value);
                         break;
                     }
 
@@ -679,12 +679,12 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         }
                         // Both extensions are compared case-insensitively; the array file is used
                         // only when one was referenced for the sample.
-                        var ext2 = Path.GetExtension(info.ArrFileName);
-                        var ext1 = Path.GetExtension(info.CelFileName);
+                        var arrExt = Path.GetExtension(info.ArrFileName);
+                        var celExt = Path.GetExtension(info.CelFileName);
 
                         foreach (var ext in column.Extensions)
                         {
-                            if (ext.Equals(ext1, StringComparison.OrdinalIgnoreCase))
+                            if (ext.Equals(celExt, StringComparison.OrdinalIgnoreCase))
                             {
                                 var dir = Path.GetDirectoryName(info.CelFileName);
                                 var file = Path.GetFileNameWithoutExtension(info.CelFileName);
@@ -693,7 +693,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                                     row[column] = Path.Combine(dir, file);
                                 }
                             }
-                            else if (ext.Equals(ext2, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(info.ArrFileName))
+                            else if (ext.Equals(arrExt, StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(info.ArrFileName))
                             {
                                 var dir = Path.GetDirectoryName(info.ArrFileName);
                                 var file = Path.GetFileNameWithoutExtension(info.ArrFileName);
@@ -1030,13 +1030,13 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         /// <param name="sender"></param>
         private void OutputFolderCommandFunction(object sender)
         {
-            var fileOpenSvc = Container.Resolve<IIxmelorAnalysisSelectLocationService>().New();
-            fileOpenSvc.ShowEnableOtherLocations = false;
-            fileOpenSvc.EnableInputBox = false;
-            fileOpenSvc.InitialDirectory = _outputFolder;
-            fileOpenSvc.SpecialFolders = new List<string> { _outputFolder };
-            fileOpenSvc.ShowModalDialog(null);
-            var dir = fileOpenSvc.FileName;
+            var selectLocationService = Container.Resolve<IIxmelorAnalysisSelectLocationService>().New();
+            selectLocationService.ShowEnableOtherLocations = false;
+            selectLocationService.EnableInputBox = false;
+            selectLocationService.InitialDirectory = _outputFolder;
+            selectLocationService.SpecialFolders = new List<string> { _outputFolder };
+            selectLocationService.ShowModalDialog(null);
+            var dir = selectLocationService.FileName;
 
             if (string.IsNullOrEmpty(dir))
             {
@@ -1203,7 +1203,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         var database = Path.GetFileName(annotationFile);
                         if (!string.IsNullOrEmpty(database))
                         {
-                            var acoll =
+                            var annotations =
                                 _analysisData.AnnotationDatabaseCollection()
                                     .Where(
                                         a =>
@@ -1212,11 +1212,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                             // The database must match by name, array type and NA version with
                             // exactly one result; none or several throws, and the error is logged
                             // and shown without a selection.
-                            if (acoll.Count() != 1)
+                            if (annotations.Count() != 1)
                             {
                                 throw new Exception(Properties.Resources.MessageGetAnnotation);
                             }
-                            var annotation = acoll.FirstOrDefault();
+                            var annotation = annotations.FirstOrDefault();
 
                             _annotationFileList.Add(annotation);
                             OnPropertyChanged("AnnotationFileList");
@@ -1346,7 +1346,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             messageASM = string.Empty;
             foreach (var item in selectedFiles)
             {
-                var temp = string.Empty;
+                var missedFilesInfo = string.Empty;
                 foreach (var outputFile in outputFileExtension)
                 {
                     if(IxmelorResource.ARRSearchPattern == outputFile)
@@ -1359,11 +1359,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                                                                  item.ToLower().LastIndexOf(IxmelorResource.CelFileExt.ToLower())));
                     if (!File.Exists(path))
                     {
-                        temp += String.Format(" {0},", outputFile);
+                        missedFilesInfo += String.Format(" {0},", outputFile);
                     }
                 }
                 
-                if (!String.IsNullOrEmpty(temp))
+                if (!String.IsNullOrEmpty(missedFilesInfo))
                 {
                     if (String.IsNullOrEmpty(messageASM))
                     {
@@ -1371,8 +1371,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     }
 
                     messageASM += String.Format(Properties.Resources.MissingASMFile, Path.GetFileName(item),
-                                                 temp.Trim(new[] {','}), "\r");
-                    missingCollection.Add(item, temp);
+                                                 missedFilesInfo.Trim(new[] {','}), "\r");
+                    missingCollection.Add(item, missedFilesInfo);
                 }
             }
 
@@ -1404,11 +1404,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
         {
             // Selection is taken from the view's list and copied first, because removing items
             // while enumerating SelectedItems would change it.
-            IList<CelEntity> temp = _view.listCELFiles.SelectedItems.Cast<CelEntity>().ToList();
+            IList<CelEntity> selectedCelFiles = _view.listCELFiles.SelectedItems.Cast<CelEntity>().ToList();
             int countBefore = CelCount;
-            if (temp.Count > 0)
+            if (selectedCelFiles.Count > 0)
             {
-                foreach (CelEntity file in temp)
+                foreach (CelEntity file in selectedCelFiles)
                 {
                     _celFileCollectionSingle.Remove(file);
                     // Removed samples are also dropped from the CEL/array check list so it does
