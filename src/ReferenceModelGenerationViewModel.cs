@@ -448,8 +448,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 }
 
                 DBWorkflowDataAccess dataAccess = new DBWorkflowDataAccess();
-                List<InputColumn> testCel = dataAccess.GetDataSourceColumns(this.CurrentAnalysisType.DbName);
-                InputTable inputCelTable = new InputTable(testCel);
+                List<InputColumn> columns = dataAccess.GetDataSourceColumns(this.CurrentAnalysisType.DbName);
+                InputTable inputCelTable = new InputTable(columns);
                 // Entries whose FullPath is null are skipped here and in the name check above. The
                 // table can therefore hold fewer rows than CelCount.
                 List<InputRow> dataRows = new List<InputRow>(_celFileCollectionRef.Count);
@@ -459,7 +459,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     if (cel.FullPath != null)
                     {
                         newRow = new InputRow();
-                        foreach (InputColumn column in testCel)
+                        foreach (InputColumn column in columns)
                         {
                             string extension = Path.GetExtension(cel.FullPath);
                             foreach (string acceptableExtension in column.Extensions)
