@@ -365,8 +365,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
             catch (Exception e)
             {
-                var formatter = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name, e.Message, e.Source, e.StackTrace);
-                Logger.Write(formatter, Category.Exception, Severity.Error);
+                var logMessage = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name, e.Message, e.Source, e.StackTrace);
+                Logger.Write(logMessage, Category.Exception, Severity.Error);
             }
         }
 
@@ -657,9 +657,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                 if (_currentRefModelFile == null)
                 {
-                    string formatter = string.Format(IxmelorResource.LogFormat2, MethodInfo.GetCurrentMethod().Name,
+                    string logMessage = string.Format(IxmelorResource.LogFormat2, MethodInfo.GetCurrentMethod().Name,
                                                      Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.MessageNoCalibrationFile);
-                    Logger.Write(formatter, Category.Exception, Severity.Error);
+                    Logger.Write(logMessage, Category.Exception, Severity.Error);
                     messageBox.ShowWarning(Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.MessageNoCalibrationFile);
                     HasChanged = false;
                     return false;
@@ -667,9 +667,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                 if (_currentAnnotationDatabase == null)
                 {
-                    string formatter = string.Format(IxmelorResource.LogFormat2, MethodInfo.GetCurrentMethod().Name,
+                    string logMessage = string.Format(IxmelorResource.LogFormat2, MethodInfo.GetCurrentMethod().Name,
                                                      Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.MessageNoAnnotationFile);
-                    Logger.Write(formatter, Category.Exception, Severity.Error);
+                    Logger.Write(logMessage, Category.Exception, Severity.Error);
                     messageBox.ShowWarning(Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.MessageNoAnnotationFile);
                     HasChanged = false;
                     return false;
@@ -903,9 +903,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
             catch (Exception ex)
             {
-                string formatter = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name,
+                string logMessage = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name,
                                                  ex.Message, ex.Source, ex.StackTrace);
-                Logger.Write(formatter, Category.Exception, Severity.Error);
+                Logger.Write(logMessage, Category.Exception, Severity.Error);
                 Application.Current.Dispatcher.Invoke(new InvokeDelegate(ExecuteCallBack),
                     string.Format(Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.SubmitEventHandler, ex.Message));
                 HasChanged = false;
@@ -1244,7 +1244,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 return;
             }
 
-            string unSelectedFiles = string.Empty;
+            string duplicateFiles = string.Empty;
             string message = string.Empty;
 
             var openFileDialog = Container.Resolve<IIxmelorAnalysisOpenFileServiceAddSourceDialog>().New();
@@ -1277,14 +1277,14 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     {
                         for (int j = 0; j < _celFileCollectionSingle.Count; j++)
                         {
-                            CelEntity temp = _celFileCollectionSingle[j];
+                            CelEntity celFile = _celFileCollectionSingle[j];
                             // Duplicates are judged by file name alone, case-insensitively, so the
                             // same name from two folders counts as a duplicate and is reported
                             // rather than added.
-                            if (temp.FileName.ToLower().Equals(shortCelName.ToLower()))
+                            if (celFile.FileName.ToLower().Equals(shortCelName.ToLower()))
                             {
                                 duplicate = true;
-                                unSelectedFiles = string.Format("{0}\n{1};", unSelectedFiles, shortCelName);
+                                duplicateFiles = string.Format("{0}\n{1};", duplicateFiles, shortCelName);
                                 break;
                             }
                         }
@@ -1308,7 +1308,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
 
             {
-                if (!string.IsNullOrEmpty(unSelectedFiles))
+                if (!string.IsNullOrEmpty(duplicateFiles))
                 {
                     if (!string.IsNullOrEmpty(message))
                     {
@@ -1316,7 +1316,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                     }
                     message += string.Format(
                         Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.DuplicateCELFilesErr,
-                        unSelectedFiles);
+                        duplicateFiles);
                     messageBox.ShowError(message);
                 }
 
@@ -1369,11 +1369,11 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                         messageASM = Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources
                                               .MissingASMFilesMessage + "\n\r";
                     }
-                    var formatter = string.Format(
+                    var missingFilesMessage = string.Format(
                                 Zensaro.AnalysisApplication.ChASAnalysis.Properties.Resources.MissingASMFile,
                                 Path.GetFileName(item), missedFilesInfo.Trim(','), "\r");
 
-                    messageASM += formatter;
+                    messageASM += missingFilesMessage;
                     missingCollection.Add(item, missedFilesInfo);
                 }
             }
@@ -1512,9 +1512,9 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
             catch (Exception e)
             {
-                string formatter = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name,
+                string logMessage = string.Format(IxmelorResource.LogFormat, MethodInfo.GetCurrentMethod().Name,
                                                  e.Message, e.Source, e.StackTrace);
-                Logger.Write(formatter, Category.Exception, Severity.Error);
+                Logger.Write(logMessage, Category.Exception, Severity.Error);
                 var messageBox = Container.Resolve<IMessageBoxService>().New();
                 messageBox.ShowError(e.Message);
             }

@@ -611,8 +611,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                 if (_currentRefModelFile == null)
                 {
-                    var message1 = string.Format(IxmelorResource.LogFormat2, MethodBase.GetCurrentMethod().Name, Properties.Resources.MessageNoCalibrationFile);
-                    Logger.Write(message1, Category.Exception, Severity.Error);
+                    var logMessage = string.Format(IxmelorResource.LogFormat2, MethodBase.GetCurrentMethod().Name, Properties.Resources.MessageNoCalibrationFile);
+                    Logger.Write(logMessage, Category.Exception, Severity.Error);
                     messenger.ShowWarning(Properties.Resources.MessageNoCalibrationFile);
                     HasChanged = false;
                     return false;
@@ -620,8 +620,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
                 if (_currentAnnotationDatabase == null)
                 {
-                    var message1 = string.Format(IxmelorResource.LogFormat2, MethodBase.GetCurrentMethod().Name, Properties.Resources.MessageNoAnnotationFile);
-                    Logger.Write(message1, Category.Exception, Severity.Error);
+                    var logMessage = string.Format(IxmelorResource.LogFormat2, MethodBase.GetCurrentMethod().Name, Properties.Resources.MessageNoAnnotationFile);
+                    Logger.Write(logMessage, Category.Exception, Severity.Error);
                     messenger.ShowWarning(Properties.Resources.MessageNoAnnotationFile);
                     HasChanged = false;
                     return false;
@@ -811,8 +811,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
             }
             catch (Exception ex)
             {
-                var message1 = string.Format(Utilities.IxmelorResource.LogFormat, MethodBase.GetCurrentMethod().Name, ex.Message, ex.Source, ex.StackTrace);
-                Logger.Write(message1, Category.Exception, Severity.Error);
+                var logMessage = string.Format(Utilities.IxmelorResource.LogFormat, MethodBase.GetCurrentMethod().Name, ex.Message, ex.Source, ex.StackTrace);
+                Logger.Write(logMessage, Category.Exception, Severity.Error);
                 // Errors are shown on the dispatcher thread because submission may be invoked from
                 // another thread.
                 Application.Current.Dispatcher.Invoke(new InvokeDelegate(ExecuteCallBack), string.Format(Properties.Resources.SubmitEventHandler, ex.Message));
@@ -842,7 +842,7 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
 
         private void GettingLatestUserSetting(string userSettingsFilePath)
         {
-            var userDefault = string.Empty;
+            var workflowFilePath = string.Empty;
             using (IUserSettingIO settingIO = new UserSettingSupportXML())
             {
                 settingIO.ConfigurationFile = userSettingsFilePath;
@@ -851,8 +851,8 @@ namespace Zensaro.AnalysisApplication.ChASAnalysis
                 {
                     _analysisData.DefaultArrayType = userSetting.ArrayType;
                     _analysisData.DefaultWorkflowScript = userSetting.WorkflowScript;
-                    userDefault = Path.Combine(_transmiss.LibraryPath, _analysisData.DefaultWorkflowScript);
-                    _analysisData.DefaultNAVersion = Zensaro.WorkflowFramework.UtilitiesHelper.GetNAVersion(userDefault);
+                    workflowFilePath = Path.Combine(_transmiss.LibraryPath, _analysisData.DefaultWorkflowScript);
+                    _analysisData.DefaultNAVersion = Zensaro.WorkflowFramework.UtilitiesHelper.GetNAVersion(workflowFilePath);
                 }
             }
         }
